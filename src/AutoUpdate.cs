@@ -1,0 +1,7 @@
+namespace GDownloader
+{
+    partial class AutoUpdate
+    {
+
+    }
+}

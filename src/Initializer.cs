@@ -1,0 +1,6 @@
+namespace GDownloader
+{
+    partial class Initializer
+    {
+    }
+}
