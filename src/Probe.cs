@@ -380,6 +380,8 @@ namespace GDownloader
             idx += 8;
             ps.T3_to_G_cal = BitConverter.ToDouble(data, index + idx);
             idx += 8;
+            ps.T3_offset = BitConverter.ToInt32(data, index + idx);
+            idx += 4;
             ps.inclXZero = BitConverter.ToInt32(data, index + idx);
             idx += 4;
             ps.inclXCal = BitConverter.ToSingle(data, index + idx);
