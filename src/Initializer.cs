@@ -14,15 +14,15 @@ namespace GDownloader
     /// </summary>
     partial class Initializer
     {
-        static readonly string[] Commands = { "info", "sync", "list", "download", "delete", "poweroff", "set" };
+        static readonly string[] Commands = { "info", "sync", "list", "download", "delete", "poweroff", "upgrade", "set" };
 
         internal static int Main(string[] args)
         {
             if (args.Length == 0 || !Commands.Contains(args[0])
-                || args[0] == "delete" && args.Length < 2
+                || (args[0] == "delete" || args[0] == "upgrade") && args.Length < 2
                 || (args[0] == "download" || args[0] == "delete") && !args.Skip(1).All(a => int.TryParse(a, out _)))
             {
-                Console.WriteLine("Usage: GDownloader info | sync | list | download [INDEX...] | delete INDEX... | poweroff | set [NAME [VALUE]]");
+                Console.WriteLine("Usage: GDownloader info | sync | list | download [INDEX...] | delete INDEX... | poweroff | upgrade FILE | set [NAME [VALUE]]");
                 return 2;
             }
             if (args[0] == "set")
@@ -71,6 +71,14 @@ namespace GDownloader
                         failed += deleted ? 0 : 1;
                     }
                     return failed == 0 ? 0 : 1;
+                case "upgrade":
+                    string image = Path.Combine(Settings.Default.UpgradeDirectory, args[1]);
+                    if (!System.IO.File.Exists(image))
+                    {
+                        Console.WriteLine("No such file: " + image);
+                        return 1;
+                    }
+                    return new AutoUpdate().Upgrade(probe, device, System.IO.File.ReadAllBytes(image)) ? 0 : 1;
             }
 
             int count = 0;

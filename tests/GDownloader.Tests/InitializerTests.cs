@@ -115,6 +115,29 @@ namespace GDownloader.Tests
         }
 
         [Fact]
+        public void Upgrade()
+        {
+            byte[] image = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+            Array.Fill(image, (byte)0xFF, 128, 128);
+            System.IO.File.WriteAllBytes(Path.Combine(dir, "fw.bin"), image);
+            Run("set", "UpgradeDirectory", dir);
+            Assert.Equal((0, "2 blocks written and checked.\n"), Run("upgrade", "fw.bin"));
+            byte[] flash = System.IO.File.ReadAllBytes(Path.Combine(dir, "flash"));
+            Assert.Equal(image, flash[0..300]);
+            Assert.All(flash[300..384], b => Assert.Equal(0xFF, b));
+        }
+
+        [Fact]
+        public void UpgradeStopsAtTheFailedStep()
+        {
+            Run("set", "UpgradeDirectory", dir);
+            Assert.Equal(1, Run("upgrade", "missing.bin").Item1);
+            // An image without data writes no block, so the boot loader has no program to start.
+            System.IO.File.WriteAllBytes(Path.Combine(dir, "empty.bin"), Enumerable.Repeat((byte)0xFF, 256).ToArray());
+            Assert.Equal((1, "Starting the new program failed.\n"), Run("upgrade", Path.Combine(dir, "empty.bin")));
+        }
+
+        [Fact]
         public void Set()
         {
             Assert.Equal(6, Run("set").Item2.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
