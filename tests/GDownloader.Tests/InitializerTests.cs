@@ -9,9 +9,14 @@ namespace GDownloader.Tests
     /// <summary>
     /// Each command as a user runs it, against a stand-in meter made in a temporary folder.
     /// </summary>
-    public class InitializerTests
+    public class InitializerTests : IDisposable
     {
         readonly string dir = Meter.Create();
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
 
         static (int, string) Run(params string[] args)
         {

@@ -5,10 +5,15 @@ using Xunit;
 
 namespace GDownloader.Tests
 {
-    public class ProbeTests
+    public class ProbeTests : IDisposable
     {
         readonly Probe probe = new Probe();
         readonly string dir = Meter.Create();
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
 
         static FTDI Open()
         {
