@@ -93,11 +93,10 @@ namespace FTD2XX_NET
         }
 
         /// <summary>
-        /// Bytes of a file from address on, 0xFF where the file has none.
+        /// Bytes of a file's content from address on, 0xFF where the file has none.
         /// </summary>
-        private byte[] Bytes(string name, int address, int count)
+        private static byte[] Bytes(byte[] content, int address, int count)
         {
-            byte[] content = Content(name);
             return Enumerable.Range(address, count).Select(i => i < content.Length ? content[i] : (byte)0xFF).ToArray();
         }
 
@@ -126,7 +125,7 @@ namespace FTD2XX_NET
                     return FileIndexes().SelectMany(i => File.ReadAllBytes(Path.Combine(MeterFile("files"), i.ToString())).Take(128)).ToArray();
                 case 0x63:
                     int address = (p[0] << 24) | (p[1] << 16) | (p[2] << 8) | p[3];
-                    return Bytes("data", address, p[4] == 0 ? 24526 : 504);
+                    return Bytes(Content("data"), address, p[4] == 0 ? 24526 : 504);
                 case 0x64:
                     string file = Path.Combine(MeterFile("files"), (p[0] * 256 + p[1]).ToString());
                     if (!File.Exists(file))
@@ -141,12 +140,13 @@ namespace FTD2XX_NET
                     return new byte[] { 0 };
                 case 0x57:
                     int at = (p[0] << 16) | (p[1] << 8) | p[2];
-                    byte[] flash = Bytes("flash", 0, Math.Max(at + 128, Content("flash").Length));
+                    byte[] flash = Content("flash");
+                    flash = Bytes(flash, 0, Math.Max(at + 128, flash.Length));
                     Array.Copy(p, 3, flash, at, 128);
                     File.WriteAllBytes(MeterFile("flash"), flash);
                     return new byte[] { 0 };
                 case 0x52:
-                    return Bytes("flash", (p[0] << 16) | (p[1] << 8) | p[2], 128);
+                    return Bytes(Content("flash"), (p[0] << 16) | (p[1] << 8) | p[2], 128);
                 case 0x58:
                     return new byte[] { (byte)(Content("flash").Any(b => b != 0xFF) ? 0 : 1) };
             }
