@@ -168,8 +168,7 @@ namespace GDownloader
         {
             Data.Add(data);
             // The first point resets the per-reading arrays, so adding points after ClearAllData
-            // starts a new series. The nominal arrays are rebuilt only here, so calling
-            // Calculate_Drift_Corrections twice appends duplicate reference points.
+            // starts a new series.
             if (Data.Count == 1)
             {
                 g_drift_corrections.g_nominal_double = new double[0];
@@ -211,6 +210,8 @@ namespace GDownloader
             Int64 pt;
             double ps;
             int meas_count;
+            g_drift_corrections.g_nominal_double = new double[0];
+            g_drift_corrections.time_nominal_long = new Int64[0];
 
             for (int i = 0; i < Data.Count; i++)
             {

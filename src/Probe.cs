@@ -117,7 +117,7 @@ namespace GDownloader
                 javaTS = dtNow - dtNow.ToUniversalTime();
                 // The offset is sent in quarter hours: UTC+2 gives 120 / 15 = 8, and UTC+5:30
                 // gives 22.
-                data[9] = (byte)(javaTS.TotalMinutes / 15);
+                data[9] = (byte)(sbyte)(javaTS.TotalMinutes / 15);
                 data[10] = crcCheck.EasyCRC(data);
                 device.Write(data, 11, ref bw);
                 Thread.Sleep(200);
@@ -135,7 +135,7 @@ namespace GDownloader
                     return false;
                 }
             }
-            return true;
+            return device.IsOpen;
         }
 
         /// <summary>

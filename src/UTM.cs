@@ -36,8 +36,8 @@ namespace GDownloader
                 // Example: Lon 4.5 gives ceil(184.5 / 6) = 31.
                 int zoneNo = (int)(Math.Ceiling((180d + Lon) / 6));
                 // A longitude exactly on a zone boundary goes to the eastern zone, so -180 gives
-                // zone 1 and 6 gives zone 32 instead of 31.
-                if ((zoneNo * 6 - 180) == Lon) zoneNo++;
+                // zone 1 and 6 gives zone 32 instead of 31; 180 stays in zone 60.
+                if ((zoneNo * 6 - 180) == Lon && Lon < 180) zoneNo++;
                 if ((Lat >= 56) && (Lat <= 64))
                 {
                     // Between 56 and 64 degrees, zone 31 gives way to 32 within 6 degrees west of
@@ -251,8 +251,8 @@ namespace GDownloader
                     Lat_Lon = Double.Parse(coords.Substring(0, posPoint - 2), ni); //graden
                     // The rest of the text, starting two digits before the point, holds the
                     // minutes: "30.500N" here, giving 51 + 30.5 / 60 = 51.5083. A trailing letter
-                    // makes Double.Parse fail, and the catch then returns 0.
-                    Lat_Lon += Double.Parse(coords.Substring(posPoint - 2, coords.Length - posPoint + 1), ni) / 60; //minuten
+                    // is left out of the minutes.
+                    Lat_Lon += Double.Parse(coords.Substring(posPoint - 2, coords.Length - posPoint + (Char.IsLetter(coords, coords.Length - 1) ? 1 : 2)), ni) / 60; //minuten
                     // W or S in either case makes the result negative.
                     if (coords.Contains("W") || coords.Contains("S") || coords.Contains("w") || coords.Contains("s")) Lat_Lon = -Lat_Lon;
                     return Lat_Lon;

@@ -76,9 +76,21 @@ namespace GDownloader.Tests
         [Fact]
         public void TwoReferencePointsGiveALine()
         {
-            File file = Survey(0, 0, 0, None, 0, 10, G, 900, 40, None, 0, 70, G, 894, 100, None, 0);
+            double[] readings = { 0, None, 0, 10, G, 900, 40, None, 0, 70, G, 894, 100, None, 0 };
+            File file = Survey(0, 0, readings);
             file.Calculate_Drift_Corrections(true);
             AssertDrift(file, 99, 100, 103, 106, 109);
+
+            // A second run after the tide is recomputed starts again from the two new points.
+            file = Survey(1, 2, readings);
+            file.Calculate_Drift_Corrections(true);
+            file.ReCalculate_Tide_Corrections();
+            file.Calculate_Drift_Corrections(true);
+            File once = Survey(1, 2, readings);
+            once.ReCalculate_Tide_Corrections();
+            once.Calculate_Drift_Corrections(true);
+            for (int i = 0; i < 5; i++)
+                Assert.Equal(once.GetCorrection_Drift(i), file.GetCorrection_Drift(i), 6);
         }
 
         [Fact]

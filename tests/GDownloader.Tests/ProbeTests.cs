@@ -29,6 +29,7 @@ namespace GDownloader.Tests
             Assert.Equal("12AB0C", probe.GetSN(device));
             Assert.Equal("2.15", probe.GetFwVersion(device));
             Assert.True(probe.SynchronizeTime(device));
+            Assert.False(probe.SynchronizeTime(new FTDI()));
             Assert.Contains("." + DateTime.Now.Year + " ", System.IO.File.ReadAllText(Path.Combine(dir, "clock")));
         }
 

@@ -41,6 +41,7 @@ namespace GDownloader.Tests
             Assert.Equal(51.508333, utm.LatLon_To_Deg("5130.500N"), 6);
             Assert.Equal(-0.125, utm.LatLon_To_Deg("00007.500W"), 6);
             Assert.Equal(-33.5, utm.LatLon_To_Deg("3330.000S"), 6);
+            Assert.Equal(51.50925, utm.LatLon_To_Deg("5130.555"), 6);
             Assert.Equal(0, utm.LatLon_To_Deg(""));
             Assert.Equal(0, utm.LatLon_To_Deg("30.500N"));
         }
