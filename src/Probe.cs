@@ -113,11 +113,11 @@ namespace GDownloader
                 // The year goes out as one byte counted from 2000, so only years 2000-2255 arrive
                 // unchanged.
                 data[8] = (byte)(dtNow.Year - 2000);
-                TimeSpan javaTS;
-                javaTS = dtNow - dtNow.ToUniversalTime();
+                TimeSpan utcOffset;
+                utcOffset = dtNow - dtNow.ToUniversalTime();
                 // The offset is sent in quarter hours: UTC+2 gives 120 / 15 = 8, and UTC+5:30
                 // gives 22.
-                data[9] = (byte)(sbyte)(javaTS.TotalMinutes / 15);
+                data[9] = (byte)(sbyte)(utcOffset.TotalMinutes / 15);
                 data[10] = crcCheck.EasyCRC(data);
                 device.Write(data, 11, ref bw);
                 Thread.Sleep(200);
@@ -192,7 +192,7 @@ namespace GDownloader
                 {
                     return Int32.MaxValue;
                 }
-                uint sz = (uint)data[1] * 256 + (uint)data[2];
+                uint sz = (uint)data[1] * 256 + data[2];
                 // Rejecting an sz at or above the buffer size keeps the sz + 1 byte read (payload
                 // plus CRC) inside the buffer.
                 if (sz >= data.Length)
@@ -277,17 +277,17 @@ namespace GDownloader
         public File HeaderDecode(byte[] data, int index)
         {
             int idx = 1;
-            string name, description, flag;
+            string name, locality, note;
             byte filetype;
-            Int16 project;
-            UInt32 id, t, pid;
+            Int16 meas_time;
+            UInt32 points, ptr, sn_cu;
             string deviceSN, deviceType, fwVer, aggrState;
-            bool gps_time;
-            byte record_interval;
-            double gains, user_lat;
-            float user_altitude;
-            UInt16 battery_mv;
-            SByte temperature;
+            bool audio;
+            byte tide_type;
+            double tide_lat, tide_lon;
+            float tide_alt;
+            UInt16 tide_count;
+            SByte time_zone;
             byte[] h = new byte[128];
 
             System.Text.ASCIIEncoding encod = new System.Text.ASCIIEncoding();
@@ -298,18 +298,18 @@ namespace GDownloader
             idx++;
             name = encod.GetString(data, index + idx, 18);
             idx += 18;
-            description = encod.GetString(data, index + idx, 20);
+            locality = encod.GetString(data, index + idx, 20);
             idx += 20;
-            flag = encod.GetString(data, index + idx, 20);
+            note = encod.GetString(data, index + idx, 20);
             idx += 20;
-            project = BitConverter.ToInt16(data, index + idx);
+            meas_time = BitConverter.ToInt16(data, index + idx);
             idx += 2;
-            id = BitConverter.ToUInt32(data, index + idx);
+            points = BitConverter.ToUInt32(data, index + idx);
             idx += 4;
             idx += 4; //file size
-            t = BitConverter.ToUInt32(data, index + idx);
+            ptr = BitConverter.ToUInt32(data, index + idx);
             idx += 4;
-            pid = BitConverter.ToUInt32(data, index + idx);
+            sn_cu = BitConverter.ToUInt32(data, index + idx);
             idx += 4;
             deviceSN = encod.GetString(data, index + idx, 8);
             idx += 8;
@@ -324,24 +324,24 @@ namespace GDownloader
                 default: aggrState = "unknown"; break;
             }
             idx++;
-            // 0xFFFF marks a header without GPS time.
-            gps_time = (BitConverter.ToUInt16(data, index + idx) != 0xFFFF);
+            // 0xFFFF marks a header without an audio note.
+            audio = (BitConverter.ToUInt16(data, index + idx) != 0xFFFF);
             idx += 2;
-            record_interval = data[index + idx];
+            tide_type = data[index + idx];
             idx++;
-            gains = BitConverter.ToDouble(data, index + idx);
+            tide_lat = BitConverter.ToDouble(data, index + idx);
             idx += 8;
-            user_lat = BitConverter.ToDouble(data, index + idx);
+            tide_lon = BitConverter.ToDouble(data, index + idx);
             idx += 8;
-            user_altitude = BitConverter.ToSingle(data, index + idx);
+            tide_alt = BitConverter.ToSingle(data, index + idx);
             idx += 4;
-            battery_mv = BitConverter.ToUInt16(data, index + idx);
+            tide_count = BitConverter.ToUInt16(data, index + idx);
             idx += 2;
             // The byte is read as signed, so 0xF6 gives -10.
-            temperature = (SByte)data[index + idx];
+            time_zone = (SByte)data[index + idx];
             idx++;
             idx += 4;
-            return new File(h, index, name, description, flag, filetype, project, pid, deviceSN, deviceType, fwVer, aggrState, t, id, gps_time, record_interval, gains, user_lat, user_altitude, battery_mv, temperature);
+            return new File(h, index, name, locality, note, filetype, meas_time, sn_cu, deviceSN, deviceType, fwVer, aggrState, ptr, points, audio, tide_type, tide_lat, tide_lon, tide_alt, tide_count, time_zone);
         }
 
         /// <summary>
@@ -531,7 +531,7 @@ namespace GDownloader
                 }
                 // sz must stay below the 25000-byte buffer. For type 0 the decoder reads 24526
                 // bytes from it.
-                uint sz = (uint)data[1] * 256 + (uint)data[2];
+                uint sz = (uint)data[1] * 256 + data[2];
                 if (sz >= data.Length)
                 {
                     return null;
