@@ -193,7 +193,7 @@ namespace GDownloader
                     GDownloader.Tide tide = new GDownloader.Tide();
                     // time_zone counts quarter hours. For example, 8 gives dt = 2 h, and readings
                     // are shifted by -dt before the tide model is evaluated.
-                    Double dt = (Double)((Double)time_zone / 4); //4 time per hour
+                    Double dt = (Double)time_zone / 4; //4 time per hour
                     Double IE, OE;
                     for (int i = 0; i < Data.Count; i++)
                     {
@@ -220,10 +220,10 @@ namespace GDownloader
                 if (Data[i].g_nominal == 9.99999999999e+11)
                     continue;
 
-                pt = (Int64)(Data[i].Date_Time.Ticks / TimeSpan.TicksPerSecond);
+                pt = Data[i].Date_Time.Ticks / TimeSpan.TicksPerSecond;
                 // The reference value is g_nominal minus def, height and tide corrections, so tide
                 // corrections must be computed before this method runs.
-                ps = (Double)(Data[i].g_nominal - Data[i].def - Data[i].height_correction - Data[i].tide_correction);
+                ps = Data[i].g_nominal - Data[i].def - Data[i].height_correction - Data[i].tide_correction;
                 meas_count = 1;
 
                 // Consecutive readings with the same g_nominal are merged into one reference point
@@ -235,7 +235,7 @@ namespace GDownloader
                         if (((Data[i + 1].Date_Time.Ticks / TimeSpan.TicksPerSecond) - (Data[i].Date_Time.Ticks / TimeSpan.TicksPerSecond)) < (((Data[i].duration / 10) * 2) + 180))
                         {
                             pt += (Data[i + 1].Date_Time.Ticks / TimeSpan.TicksPerSecond);
-                            ps += (Double)(Data[i + 1].g_nominal - Data[i + 1].def - Data[i + 1].height_correction - Data[i + 1].tide_correction);
+                            ps += Data[i + 1].g_nominal - Data[i + 1].def - Data[i + 1].height_correction - Data[i + 1].tide_correction;
                             meas_count += 1;
                             // Advancing i here consumes the merged reading, so the outer loop does
                             // not start a new group on it.
@@ -303,7 +303,7 @@ namespace GDownloader
             // equals it.
             if (nominal_time.Length == 1)
                 for (int i = 0; i < g_drift_corrections.g_corr_drift.Length; i++)
-                    g_drift_corrections.g_corr_drift[i] = (Double)average_g;
+                    g_drift_corrections.g_corr_drift[i] = average_g;
             else if (nominal_time.Length == 2)
             {
                 // linear
@@ -338,16 +338,15 @@ namespace GDownloader
                     float m = (nominal_g[1] - nominal_g[0]) / (nominal_time[1] - nominal_time[0]);
                     if (float.IsNaN(m))
                         m = 0;
-                    float b = nominal_g[0];
                     float[] temp_f = new float[nominal_g.Length + 1];
                     nominal_g.CopyTo(temp_f, 1);
-                    temp_f[0] = (float)((float)temp_f[1] - (m * (all_time[i2] - all_time[0])));
+                    temp_f[0] = temp_f[1] - (m * (all_time[i2] - all_time[0]));
                     nominal_g = temp_f;
                     temp_f = new float[nominal_time.Length + 1];
                     nominal_time.CopyTo(temp_f, 1);
                     // The new time equals all_time[0] only when all_time[i2] equals
                     // nominal_time[0]. Otherwise it is offset by the same difference.
-                    temp_f[0] = (float)(temp_f[1] - (all_time[i2] - all_time[0]));
+                    temp_f[0] = temp_f[1] - (all_time[i2] - all_time[0]);
                     nominal_time = temp_f;
                 }
                 i3 = all_time.Length - 1;
@@ -361,14 +360,13 @@ namespace GDownloader
                     float m = (nominal_g[nominal_time.Length - 1] - nominal_g[nominal_time.Length - 2]) / (nominal_time[nominal_time.Length - 1] - nominal_time[nominal_time.Length - 2]);
                     if (float.IsNaN(m))
                         m = 0;
-                    float b = nominal_g[nominal_time.Length - 1];
                     float[] temp_f = new float[nominal_g.Length + 1];
                     nominal_g.CopyTo(temp_f, 0);
-                    temp_f[nominal_g.Length] = (float)((float)temp_f[nominal_g.Length - 1] + (m * (all_time[all_time.Length - 1] - all_time[i3])));
+                    temp_f[nominal_g.Length] = temp_f[nominal_g.Length - 1] + (m * (all_time[all_time.Length - 1] - all_time[i3]));
                     nominal_g = temp_f;
                     temp_f = new float[nominal_time.Length + 1];
                     nominal_time.CopyTo(temp_f, 0);
-                    temp_f[nominal_time.Length] = (float)(temp_f[nominal_time.Length - 1] + (all_time[all_time.Length - 1] - all_time[i3]));
+                    temp_f[nominal_time.Length] = temp_f[nominal_time.Length - 1] + (all_time[all_time.Length - 1] - all_time[i3]);
                     nominal_time = temp_f;
                 }
                 float[] drift_corr;
@@ -404,7 +402,7 @@ namespace GDownloader
                 // The mean removed earlier is added back, so g_corr_drift holds absolute reference
                 // g per reading rather than an offset.
                 for (int i = 0; i < g_drift_corrections.g_corr_drift.Length; i++)
-                    g_drift_corrections.g_corr_drift[i] = (Double)((drift_corr[i]) + average_g);
+                    g_drift_corrections.g_corr_drift[i] = drift_corr[i] + average_g;
             }
             // If the first drift value is NaN, all drift values are set to zero.
             if (Double.IsNaN(g_drift_corrections.g_corr_drift[0]))
@@ -433,18 +431,16 @@ namespace GDownloader
             // Returns 0 when no points have been read yet.
             if (Data.Count == 0)
                 return 0;
-            return (UInt32)(Data.Last().NextPointer);
+            return Data.Last().NextPointer;
         }
 
         public int GetMeasTime()
         {
             // measTime packs repetitions in steps of 600. For example, 1500 gives 3 repetitions of
             // 300, and exactly 1200 gives 2 of 600, because the loop uses > rather than >=.
-            int repet = 1;
             int m_time = measTime;
             while (m_time > 600)
             {
-                repet = repet + 1;
                 m_time = m_time - 600;
             }
             return m_time;
