@@ -135,10 +135,10 @@ namespace GDownloader
                     LAT = -LAT;
                     sinLAT = -sinLAT;
                 }
-                // toP is the first eccentricity e, the square root of e2.
-                Double toP = Math.Sqrt(e2);
-                Double k_ups = 2 * a / Math.Pow(1 - e2, 0.5) * Math.Pow((1 - toP) / (1 + toP), toP / 2);
-                Double k_Lat = k0_ups * k_ups * Math.Pow((1 + toP * sinLAT) / (1 - toP * sinLAT), toP / 2) * Math.Tan((Math.PI / 4) - LAT / 2);
+                // e is the first eccentricity, the square root of e2.
+                Double e = Math.Sqrt(e2);
+                Double k_ups = 2 * a / Math.Pow(1 - e2, 0.5) * Math.Pow((1 - e) / (1 + e), e / 2);
+                Double k_Lat = k0_ups * k_ups * Math.Pow((1 + e * sinLAT) / (1 - e * sinLAT), e / 2) * Math.Tan((Math.PI / 4) - LAT / 2);
 
                 // Both polar axes are offset by 2,000,000 m so coordinates stay positive around
                 // the pole.
@@ -169,11 +169,10 @@ namespace GDownloader
                 double tanLAT6 = _sinLAT3 / _cosLAT3;
                 double tanLAT8 = _sinLAT4 / _cosLAT4;
 
-                double eLAT = cosLAT * cosLAT;
                 // Radius of Curvature
                 double v = (a * (1 - e2)) / Math.Pow((1 - (e2 * _sinLAT)), 1.5);
                 // Equals v times (1 + e'^2 cos^2); it multiplies every series coefficient below.
-                double ni = v * (1 + n * eLAT);
+                double ni = v * (1 + n * _cosLAT);
 
                 // Meridional Arc
                 double q1 = a * (1 - t + 5.0 / 4.0 * (t2 - t3) + 1.265625 * (t4 - t5));
